@@ -7,13 +7,13 @@ using UnityEngine.UIElements;
 /// </summary>
 public class HeldEquipment : NetworkBehaviour
 {
-    [Networked] [SerializeField] private bool isHeld { get; set; }
+    [Networked] [SerializeField] public bool isHeld { get; set; }
     [SerializeField] private GameObject model;
     [SerializeField] private float maxOnTime = 40;
     [SerializeField] private EquipmentType equipmentType;
 
     [Networked] private float timer { get; set; }
-    [Networked] [SerializeField] private bool turnedOn { get; set; }
+    [Networked] [SerializeField] public bool turnedOn { get; set; }
     [Networked][SerializeField] public float BatteryLevel { get; private set; }
 
     public override void Spawned()

@@ -4,7 +4,7 @@ using UnityEngine;
 public class OpenCloseDoor : NetworkBehaviour
 {
     [SerializeField] private GameObject door;
-    [Networked, SerializeField] private bool doorOpen { get; set; }
+    [Networked, SerializeField] public bool doorOpen { get; set; }
 
     ChangeDetector _changeDetector;
 

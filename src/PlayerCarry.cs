@@ -222,7 +222,7 @@ public class PlayerCarry : NetworkBehaviour
         // Unpossess possessed containers
         if (holdingProp != null && holdingProp.IsPossessed())
         {
-            holdingProp.Unpossess();
+            holdingProp.Unpossess(true);
             return false;
         }
         else if (holdingProp != null && holdingProp.firstPickup)

@@ -1,0 +1,9 @@
+/// <summary>
+/// States of AlienAI's state machine.
+/// </summary>
+public enum AlienState
+{
+    Hide,
+    Attack,
+    Idle
+}
