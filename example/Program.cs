@@ -56,7 +56,9 @@ public static class Game
             Frame();
     }
 
-    public static void Do(string line)
+    public static void Do(string line) => EngineHost.OnMainThread(() => Command(line));
+
+    static void Command(string line)
     {
         string[] w = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (w.Length == 0 || w[0].StartsWith("#")) return;

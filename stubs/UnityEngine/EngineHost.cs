@@ -37,9 +37,8 @@ namespace UnityEngine
 
         /// <summary>Runs one frame: Start, physics, Update, network ticks, coroutines, LateUpdate,
         /// navigation, await continuations, deferred scene loads, then the input of the frame ends.</summary>
-        public static void Step()
+        public static void Step() => OnMainThread(() =>
         {
-            Enter();
             frame++;
             time += FrameTime;
             Time.time = (float)time;
@@ -66,18 +65,27 @@ namespace UnityEngine
             Flush();
             SceneManager.RunDeferred();
             Input.EndFrame();
-        }
+        });
 
-        public static void Run(float seconds)
+        /// <summary>Runs host-side work as the engine's main thread: await continuations come back to
+        /// the frame loop.</summary>
+        public static void OnMainThread(Action action)
         {
-            for (int i = 0, n = (int)Math.Ceiling(seconds / FrameTime - 1e-4); i < n; i++)
-                Step();
+            SynchronizationContext outer = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(context);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(outer);
+            }
         }
 
         /// <summary>Destroys every object, ends every runner and voice session, and sets time back to zero.</summary>
-        public static void Reset()
+        public static void Reset() => OnMainThread(() =>
         {
-            Enter();
             foreach (GameObject go in live.ToArray())
                 if (go.transform.parent is null) Destroy(go);
             Flush();
@@ -98,14 +106,10 @@ namespace UnityEngine
             time = 0;
             Time.time = 0;
             Random.InitState(0);
-        }
+        });
 
         public static void RegisterScene(string name, int buildIndex, Action build) => SceneManager.Register(name, buildIndex, build);
-        public static void LoadScene(string name)
-        {
-            Enter();
-            SceneManager.LoadNow(name, LoadSceneMode.Single);
-        }
+        public static void LoadScene(string name) => OnMainThread(() => SceneManager.LoadNow(name, LoadSceneMode.Single));
 
         /// <summary>Builds a prefab: a template outside every scene that gets no calls; its copies are live.</summary>
         public static GameObject Prefab(string name, Action<GameObject> build)
@@ -139,8 +143,6 @@ namespace UnityEngine
             frameWaiters.Add(waiter);
             return waiter.Task;
         }
-
-        internal static void Enter() => SynchronizationContext.SetSynchronizationContext(context);
 
         internal static bool IsLive(GameObject go) => !go.destroyed && go.scene != Templates;
 
