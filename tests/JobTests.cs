@@ -199,8 +199,8 @@ public class JobTests : Session
         PropState possessed = EngineHost.FindAll<PropState>().First(p => p.IsPossessed());
         WalkTo(possessed.transform.position, 1.2f);
         Do("press Fire", "wait 14");
-        int rolls = Printed.Count(p => p.StartsWith("ROLLING"));
-        Assert.True(AlienAI.IsCaptured ? Active("Captured Panel") && rolls == 3 : Saw("Message Text: SPECIMEN ESCAPED") && !possessed.IsPossessed());
+        Assert.Equal(3, Printed.Count(p => p.StartsWith("ROLLING")));
+        Assert.True(AlienAI.IsCaptured && Active("Captured Panel"));
     }
 
     [Fact]
