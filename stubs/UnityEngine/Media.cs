@@ -43,7 +43,6 @@ namespace UnityEngine
     {
         [NonSerialized] readonly Dictionary<string, object> values = new Dictionary<string, object>();
         public void SetColor(string name, Color value) => values[name] = value;
-        public Color GetColor(string name) => values.TryGetValue(name, out object v) ? (Color)v : Color.black;
         public void SetFloat(string name, float value) => values[name] = value;
         public float GetFloat(string name) => values.TryGetValue(name, out object v) ? (float)v : 0f;
     }
