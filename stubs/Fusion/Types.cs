@@ -169,7 +169,6 @@ namespace Fusion
         [NonSerialized] internal NetworkRunner runner;
         [NonSerialized] internal List<NetworkBehaviour> behaviours = new List<NetworkBehaviour>();
         public PlayerRef InputAuthority { get; internal set; }
-        public NetworkRunner Runner => runner;
         public bool HasStateAuthority => runner != null && runner.IsServer;
         public bool HasInputAuthority => runner != null && InputAuthority != PlayerRef.None && InputAuthority == runner.LocalPlayer;
     }

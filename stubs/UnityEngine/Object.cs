@@ -169,7 +169,7 @@ namespace UnityEngine
             set => SetParent(value);
         }
 
-        public Transform root => parentTransform is null ? this : parentTransform.root;
+        internal Transform root => parentTransform is null ? this : parentTransform.root;
 
         public void SetParent(Transform newParent, bool worldPositionStays = true)
         {

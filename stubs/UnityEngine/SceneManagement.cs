@@ -28,7 +28,6 @@ namespace UnityEngine.SceneManagement
     {
         internal SceneData data;
         public int buildIndex => data?.buildIndex ?? -1;
-        public string name => data?.name;
         public bool IsValid() => data != null && data.loaded;
     }
 
