@@ -69,7 +69,7 @@ namespace Unity.Services.Vivox
         public string DisplayName { get; private set; }
         /// <summary>Each joined channel with the last position sent for it (positional channels only).</summary>
         public IReadOnlyDictionary<string, Vector3?> ActiveChannels => channels;
-        public TransmissionMode TransmissionMode { get; private set; } = TransmissionMode.All;
+        internal TransmissionMode TransmissionMode { get; private set; } = TransmissionMode.All;
 
         public async Task InitializeAsync()
         {

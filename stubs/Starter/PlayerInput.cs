@@ -17,7 +17,7 @@ namespace Starter.Shooter
 
     public class PlayerInput : NetworkBehaviour, INetworkRunnerCallbacks
     {
-        public float LookSensitivity = 1f;
+        const float LookSensitivity = 1f;
         [NonSerialized] GameplayInput input;
 
         /// <summary>The buttons of the previous tick, while the player's scripts read this tick's.</summary>

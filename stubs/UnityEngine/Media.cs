@@ -33,8 +33,8 @@ namespace UnityEngine
 
     public class Animator : Behaviour
     {
-        [NonSerialized] public readonly Dictionary<string, float> floats = new Dictionary<string, float>();
-        [NonSerialized] public string lastTrigger;
+        [NonSerialized] internal readonly Dictionary<string, float> floats = new Dictionary<string, float>();
+        [NonSerialized] internal string lastTrigger;
         public void SetFloat(string name, float value) => floats[name] = value;
         public void SetTrigger(string name) => lastTrigger = name;
     }
@@ -67,7 +67,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        public Vector3[] positions = new Vector3[2];
+        internal Vector3[] positions = new Vector3[2];
         public Vector3 GetPosition(int index) => positions[index];
         public void SetPosition(int index, Vector3 position) => positions[index] = position;
     }
