@@ -14,9 +14,9 @@ namespace Fusion
     }
 
     [Flags]
-    public enum RpcSources { StateAuthority = 1, InputAuthority = 2, Proxies = 4, All = 7 }
+    public enum RpcSources { StateAuthority = 1, InputAuthority = 2, All = 7 }
 
-    public enum RpcTargets { StateAuthority = 1, InputAuthority = 2, Proxies = 4, All = 7 }
+    public enum RpcTargets { StateAuthority = 1, InputAuthority = 2, All = 7 }
 
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class RpcAttribute : Attribute
@@ -42,7 +42,6 @@ namespace Fusion
         public override int GetHashCode() => PlayerId;
         public static bool operator ==(PlayerRef a, PlayerRef b) => a.PlayerId == b.PlayerId;
         public static bool operator !=(PlayerRef a, PlayerRef b) => a.PlayerId != b.PlayerId;
-        public override string ToString() => $"[Player:{PlayerId}]";
     }
 
     public struct SceneRef
