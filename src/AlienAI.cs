@@ -177,7 +177,7 @@ public class AlienAI : NetworkBehaviour {
                 }
 
                 if (alienMover.goal == null) {
-                    Transform nearestPlayer = BasicSpawner.Instance.GetNearestPlayer(transform.position);
+                    Transform nearestPlayer = BasicSpawner.Instance.GetNearestPlayer(transform.position, false);
                     if (nearestPlayer == null) {
                         Debug.Log("No valid nearest player.");
                         HideInNewBox();

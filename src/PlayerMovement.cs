@@ -124,7 +124,7 @@ public class PlayerMovement : NetworkBehaviour
 
             // Being marked means this player has already been revived once, so a second death
             // clears its equipment.
-            if(marked) FirstPersonEquipment.UnequipAll();
+            if(marked && HasInputAuthority) FirstPersonEquipment.UnequipAll();
 
             BasicSpawner.Instance.CheckIfAllPlayersAreDead();
         }

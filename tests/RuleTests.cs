@@ -43,6 +43,20 @@ public class RuleTests : Session
     }
 
     [Fact]
+    public void ASecondDeathUnequipsOnlyThisMachinesOwnFirstPersonTools()
+    {
+        Host();
+        Do("press E", "press F", "peer join");
+        foreach (PlayerMovement player in new[] { Game.Peer(1), Me })
+        {
+            player.Kill();
+            Call(player, "RPC_Respawn");
+            player.Kill();
+            Assert.Equal(player == Game.Peer(1), Active("FP Torch"));
+        }
+    }
+
+    [Fact]
     public void BeepIntervalClampsAtItsEndsAndInaccuracyFadesAsCasesAreCollected()
     {
         Host();
