@@ -164,6 +164,9 @@ public class JobTests : Session
         Do("look 180 0", "press E", "wait 0.1");
         Assert.True(Active("Door"));
         Assert.True(Me.Hidden);
+        AlienAI.RPC_ChasePlayer(BasicSpawner.Instance.GetRunner());
+        Assert.True(Until(() => Saw("No valid nearest player."), 3));
+        Assert.False(Me.IsDead);
         WalkTo(new Vector3(-3, 0, -7));
         Do("wait 0.1");
         Assert.False(Active("Doorway Wall"));
