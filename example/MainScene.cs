@@ -180,7 +180,7 @@ public static class MainScene
         GameObject fp = Obj("First Person Equipment", null, camera.transform.position);
         var rig = fp.AddComponent<Rig>();
         rig.weight = 0;
-        fp.AddComponent<CameraFollower>().target = camera.transform;
+        Set(fp.AddComponent<CameraFollower>(), "target", camera.transform, "smoothSpeed", 20f);
         GameObject sensor = Obj("FP Proximity Sensor", fp, active: false);
         GameObject bioVac = Obj("FP BioVac", fp, active: false);
         var lights = new Renderer[11];

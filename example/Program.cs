@@ -107,13 +107,19 @@ public static class Game
             case "room":
                 NetworkRunner.OpenRoomElsewhere(w[1]);
                 break;
+            case "peer" when HostedRunner() == null:
+                Print("host a room first: peer commands act on a hosted room");
+                break;
             case "peer" when w[1] == "join":
-                peers.Add(BasicSpawner.Instance.GetRunner().JoinPeer());
+                peers.Add(HostedRunner().JoinPeer());
                 Print($"peer {peers.Count} joined");
+                // Its machine sends its nickname once its character is spawned, as PlayerNickname.Start does there.
+                if (w.Length > 2)
+                    Peer(peers.Count).GetComponent<PlayerNickname>().RPC_SetName("Dr " + BasicSpawner.ToTitleCase(string.Join(" ", w.Skip(2))));
                 Frame();
                 break;
             case "peer" when w[1] == "leave":
-                BasicSpawner.Instance.GetRunner().LeavePeer(peers[int.Parse(w[2]) - 1]);
+                HostedRunner().LeavePeer(peers[int.Parse(w[2]) - 1]);
                 Frame();
                 break;
             case "peer" when w[1] == "move":
@@ -127,6 +133,13 @@ public static class Game
                 Print("unknown command: " + line);
                 break;
         }
+    }
+
+    /// <summary>The runner of the room this machine hosts, or null before one is hosted.</summary>
+    static NetworkRunner HostedRunner()
+    {
+        NetworkRunner runner = BasicSpawner.Instance == null ? null : BasicSpawner.Instance.GetRunner();
+        return runner != null && runner.IsServer ? runner : null;
     }
 
     /// <summary>A remote player's character: the network stand-in moves it as that player's machine would.</summary>

@@ -100,6 +100,7 @@ public class JobTests : Session
         Assert.Single(Printed, p => p.EndsWith("Message Text: RUNNING IS DANGEROUS"));
         Do("wait 0.1");
         Assert.Equal(Me.transform.position + Vector3.up * 1.1f, Camera.main.transform.position);
+        Assert.True(Vector3.Distance(Find<CameraFollower>().transform.position, Camera.main.transform.position) < 0.1f);
     }
 
     [Fact]
@@ -320,12 +321,11 @@ public class JobTests : Session
     public void NicknamesShowToOthersWithinSevenUnitsFacingTheCamera()
     {
         Host();
-        Do("peer join");
+        Do("peer join bob_SMITH");
         PlayerNickname nickname = Game.Peer(1).GetComponent<PlayerNickname>();
-        nickname.RPC_SetName("Dr Bob");
         Do("look 180 0", "hold W 0.2");
         TMPro.TextMeshPro tag = nickname.GetComponentInChildren<TMPro.TextMeshPro>();
-        Assert.Equal("Dr Bob", tag.text);
+        Assert.Equal("Dr Bob Smith", tag.text);
         Vector3 toCamera = Camera.main.transform.position - tag.transform.position;
         Assert.True(Vector3.Dot(tag.transform.forward, new Vector3(toCamera.x, 0, toCamera.z).normalized) > 0.99f);
         Do("hold W 1.4");
