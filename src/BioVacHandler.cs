@@ -74,7 +74,7 @@ public class BioVacHandler : EquipmentHandler
 
             if (isSucking && !bioVacTrigger.IsCapturing)
             {
-                time += Time.deltaTime;
+                time += Runner.DeltaTime;
                 if (time >= succFailureTime)
                 {
                     if (this.transform.position.z >= -5)
@@ -118,11 +118,11 @@ public class BioVacHandler : EquipmentHandler
                     if (particleSystem != null)
                     {
                         particleSystem.gameObject.SetActive(isSucking);
-                        // Only the state authority toggles the capture collider, so capture
-                        // detection runs in one place.
-                        if (HasStateAuthority) bioVacColliderCapsule.gameObject.SetActive(isSucking); 
 
                     }
+                    // Only the state authority toggles the capture collider, so capture
+                    // detection runs in one place.
+                    if (HasStateAuthority) bioVacColliderCapsule.gameObject.SetActive(isSucking); 
                     
                     if (HasInputAuthority)
                     {

@@ -26,9 +26,8 @@ public class OpenCloseDoor : NetworkBehaviour
             if (player == null)
                 continue;
 
-            // The door's Y is dropped but the player's is kept, so a player standing at height y
-            // reads at least y away.
-            var distanceOnXZ = (player.transform.position - new Vector3(transform.position.x, 0, transform.position.z)).magnitude;
+            // Both heights are dropped, so only the distance across the floor counts.
+            var distanceOnXZ = (new Vector3(player.transform.position.x, 0, player.transform.position.z) - new Vector3(transform.position.x, 0, transform.position.z)).magnitude;
 
             // An open door reveals anyone within nearby; a closed door hides only those within
             // insideRange, and players in between keep their previous Hidden value.

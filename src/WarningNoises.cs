@@ -26,9 +26,10 @@ public class WarningNoises : NetworkBehaviour
 
     public static void PlayWarningNoise()
     {
-        // Picking the same index as before changes nothing, so that clip does not replay.
+        // The value always grows, so picking the same clip as before is still a change that every
+        // peer detects; Render takes it modulo the clip count.
         if(current.HasStateAuthority)
-            current.audioClip = Random.Range(0, current.audioClips.Length);
+            current.audioClip = (current.audioClip / current.audioClips.Length + 1) * current.audioClips.Length + Random.Range(0, current.audioClips.Length);
     }
 
     public override void Render()
@@ -38,7 +39,7 @@ public class WarningNoises : NetworkBehaviour
             if (changedProperty == nameof(audioClip))
             {
                 Debug.Log("detecting changes is hidden" + audioClip.ToString());
-                audioSource.clip = audioClips[audioClip];
+                audioSource.clip = audioClips[audioClip % audioClips.Length];
                 audioSource.Play();
             }
         }

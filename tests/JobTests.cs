@@ -358,6 +358,10 @@ public class JobTests : Session
         Light lamp = Find<Light>("Ceiling Light");
         Assert.True(Until(() => lamp.intensity == 0, 5));
         Assert.True(Until(() => Find<AudioSource>("Dripping Pipe").isPlaying, 5));
+        Do("seed 4");
+        WarningNoises.PlayWarningNoise();
+        Assert.True(Until(() => Find<AudioSource>("Warning Noises").isPlaying, 0.1f));
+        Do("wait 2.1", "seed 4");
         WarningNoises.PlayWarningNoise();
         Assert.True(Until(() => Find<AudioSource>("Warning Noises").isPlaying, 0.1f));
         Assert.Equal(1.05f, EngineHost.FindAll<OutlineHandler>().Last().GetComponent<Renderer>().materials[1].GetFloat("_Scale"));
