@@ -300,8 +300,9 @@ public class AlienAI : NetworkBehaviour {
             isHidden = false;
             playScream = true;
 
-            // look at player
-            transform.rotation = Quaternion.LookRotation(BasicSpawner.Instance.GetNearestPlayer(transform.position).position - transform.position);
+            // look at player, when there is one
+            Transform nearestPlayer = BasicSpawner.Instance.GetNearestPlayer(transform.position);
+            if (nearestPlayer != null) transform.rotation = Quaternion.LookRotation(nearestPlayer.position - transform.position);
 
             StartCoroutine(ChasePlayerDelayed());
         }

@@ -82,6 +82,8 @@ public class BioVacTriggerHandler : MonoBehaviour
 
     private void StartCaptureSequence()
     {
+        // A roll still waiting on its flash from an earlier contact is dropped.
+        StopAllCoroutines();
         isCapturing = true;
         time = 0;
         currentAttempt = 0;

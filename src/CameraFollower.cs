@@ -45,13 +45,13 @@ public class CameraFollower : MonoBehaviour
         if (target != null)
         {
             Vector3 destination = target.position + offset + new Vector3(0, GetBobAmount());
-            // The factor is not clamped, so smoothSpeed * deltaTime above 1 overshoots the
-            // destination.
-            Vector3 newPosition = Vector3.LerpUnclamped(transform.position, destination, smoothSpeed * Time.deltaTime);
+            // The factor is clamped to 1, so a long frame lands on the destination without
+            // overshooting.
+            Vector3 newPosition = Vector3.LerpUnclamped(transform.position, destination, Mathf.Clamp01(smoothSpeed * Time.deltaTime));
             transform.position = newPosition;
 
             Quaternion destinationRot = target.rotation;
-            Quaternion newRotation = Quaternion.LerpUnclamped(transform.rotation, destinationRot, rotateSpeed * Time.deltaTime);
+            Quaternion newRotation = Quaternion.LerpUnclamped(transform.rotation, destinationRot, Mathf.Clamp01(rotateSpeed * Time.deltaTime));
             transform.rotation = newRotation;
         }
     }

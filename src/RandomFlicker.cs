@@ -20,7 +20,7 @@ public class RandomFlicker : MonoBehaviour
     private float currentGlowIntensity;
     private float startingIntensity;
 
-    private bool lightOn = false;
+    private bool lightOn = true;
 
     void Start()
     {
@@ -63,5 +63,6 @@ public class RandomFlicker : MonoBehaviour
     void OnDisable()
     {
         flickerLight.intensity = startingIntensity;
+        lightOn = true;
     }
 }

@@ -75,9 +75,9 @@ public class VoiceChat : NetworkBehaviour
         if (HasInputAuthority && Runner.SessionInfo.Name != null && VivoxService.Instance.IsLoggedIn && VivoxService.Instance.ActiveChannels.Count > 0)
         {
             
-            // The timer advances by the fixed step, not the frame time, so updates come every
-            // updatePeriod fixed steps rather than seconds.
-            time += Time.fixedDeltaTime;
+            // Render runs once a frame, so the timer advances by the frame time and updates come
+            // every updatePeriod seconds.
+            time += Time.deltaTime;
             if (time >= nextUpdateTime)
             {
                 //Updating proximity voice every so often, bad to be doing each frame
