@@ -2,7 +2,7 @@ using UnityEngine;
 using Fusion;
 
 /// <summary>
-/// Plays a random warning clip on every peer by syncing the chosen index.
+/// Plays a random warning clip on every peer by syncing a value that gives the chosen index.
 /// </summary>
 public class WarningNoises : NetworkBehaviour
 {
