@@ -229,7 +229,7 @@ public class BasicSpawner : MonoBehaviour, INetworkRunnerCallbacks
         {
             // A failed start is reported through HandleFailure rather than thrown; both a not-Ok
             // result and an exception end up as an OnError message.
-            StartGameResult GS = await _runner.StartGame(new StartGameArgs()
+            StartGameResult result = await _runner.StartGame(new StartGameArgs()
             {
                 GameMode = mode,
                 SessionName = roomName,
@@ -237,7 +237,7 @@ public class BasicSpawner : MonoBehaviour, INetworkRunnerCallbacks
                 SceneManager = gameObject.AddComponent<NetworkSceneManagerDefault>()
             });
 
-            if (GS.Ok)
+            if (result.Ok)
             {
 
                 OnConnected?.Invoke();
@@ -252,7 +252,7 @@ public class BasicSpawner : MonoBehaviour, INetworkRunnerCallbacks
             }
             else
             {
-                HandleFailure(GS.ShutdownReason);
+                HandleFailure(result.ShutdownReason);
 
             }
         }
@@ -431,12 +431,12 @@ public class BasicSpawner : MonoBehaviour, INetworkRunnerCallbacks
                 for (int i = 0; i < _spawnedCharacters.Keys.Count; i++)
                 {
 
-                    var value = _spawnedCharacters.Keys.ToArray()[i];
+                    var player = _spawnedCharacters.Keys.ToArray()[i];
 
                     Vector3 spawnPos = new Vector3(0, 0, -10.5f);
-                    NetworkObject spawnedCharacter = _runner.Spawn(_playerPrefab, spawnPos, Quaternion.identity, value);
-                    _spawnedCharacters[value] = spawnedCharacter;
-                    _spawnedMovers[value] = spawnedCharacter.GetComponent<PlayerMovement>();
+                    NetworkObject spawnedCharacter = _runner.Spawn(_playerPrefab, spawnPos, Quaternion.identity, player);
+                    _spawnedCharacters[player] = spawnedCharacter;
+                    _spawnedMovers[player] = spawnedCharacter.GetComponent<PlayerMovement>();
                 }
             });
         });
