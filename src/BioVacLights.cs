@@ -94,9 +94,7 @@ public class BioVacLights : MonoBehaviour
         // Turn off the emission color for the remaining blocks
         for (int i = numBlocksToLight; i < lights.Length; i++)
         {
-            float i2 = 0f;
-            Color c2 = Color.black;
-            lights[i].material.SetColor("_EmissiveColor", c2 * i2);
+            lights[i].material.SetColor("_EmissiveColor", Color.clear);
         }
     }
 
