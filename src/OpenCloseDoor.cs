@@ -12,8 +12,11 @@ public class OpenCloseDoor : NetworkBehaviour
     AudioSource openCloseSound;
 
     [SerializeField]
-    private float insideRange = 0.5f;    [SerializeField]
-    private float nearby = 2f;    public override void Spawned()
+    private float insideRange = 0.5f;
+    [SerializeField]
+    private float nearby = 2f;
+
+    public override void Spawned()
     {
         _changeDetector = GetChangeDetector(ChangeDetector.Source.SimulationState);
     }
