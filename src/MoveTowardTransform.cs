@@ -32,7 +32,7 @@ public class MoveTowardTransform : NetworkBehaviour
       {
         // In teleport mode the player is pinned one unit above the target every tick until the ten
         // second timer from FollowObject runs out.
-        networkCharacter.Teleport((objectToFollow.transform.position + new Vector3(0, 1, 0)));
+        networkCharacter.Teleport(objectToFollow.transform.position + Vector3.up);
       }
       else if ((objectToFollow.transform.position - transform.position).magnitude > 0.5f)
       {

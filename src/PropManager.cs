@@ -80,20 +80,20 @@ public class PropManager : NetworkBehaviour
     public static float GetEarlyModifier() {
         // With 7 props the half mark rounds to 4, so the modifier is 0.5 until 4 have been
         // collected.
-        if(current.propsCollected < Mathf.RoundToInt((current.props.Length / 2f))) {
+        if(current.propsCollected < Mathf.RoundToInt(current.props.Length / 2f)) {
             return 0.5f;
         }
         return 1f;
     }
 
     public static float GetProportionPropsCollected() {
-        return ((float)current.propsCollected) / ((float)current.props.Length);
+        return (float)current.propsCollected / current.props.Length;
     }
 
     public float GetActionChance(float chance) {
         // Chance grows with the square of progress: with 3 of 6 props collected, a chance of 0.8
         // becomes 0.2. It is zero before any collection.
-        return chance * Mathf.Pow(((float)propsCollected/(float)totalProps), 2f); // do funny math
+        return chance * Mathf.Pow((float)propsCollected / totalProps, 2f); // do funny math
     }
 
     public override void Render() {

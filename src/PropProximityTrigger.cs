@@ -132,7 +132,7 @@ public class PropProximityTrigger : NetworkBehaviour
         foreach (var change in _changeDetector.DetectChanges(this))
         {
             switch (change) {
-                case (nameof(isPlaying)):
+                case nameof(isPlaying):
                     if(isPlaying) 
                     {
                         if(!audioSource.isPlaying)
